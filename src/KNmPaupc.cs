@@ -72,6 +72,9 @@ namespace KNmPaupcBD
         {
             g_valueA = valueA;
            g_valueB = valueB;      
+            // The channel being replaced is aborted so that its connection is not left open.
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPaupcWCF>(valueA, valueB).Channel;
         }
         
@@ -111,18 +114,9 @@ namespace KNmPaupcBD
                     return res;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                Object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (res == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return res;
-                }
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {
@@ -558,15 +552,9 @@ namespace KNmPaupcBD
                 pDataOUT = pDataOutApp;
                 return resultado;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] pDataInApp = (Object[])pDataIN;
-                object[] pDataOutApp;
-
-                int resultado = com.EjecutarSQL(pDataInApp, out  pDataOutApp, out pStError);
-                pDataOUT = pDataOutApp;
-                return resultado;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {

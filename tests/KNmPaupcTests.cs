@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using AppServer;
 using Xunit;
 
@@ -47,6 +51,26 @@ namespace KNmPaupcBD.Tests
         {
             int registros;
             return (object[])cliente.AS_GetRecords("Clientes", -1, out registros, 0, null, ref parametros, ref owner);
+        }
+
+        /// Gives the client's channel a half-second timeout and holds the lock that the server
+        /// dispatches each request under for two seconds, so that the next call times out and the
+        /// server runs it afterwards.
+        private Task ServidorOcupado()
+        {
+            IContextChannel canal = (IContextChannel)typeof(KNmPaupc).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(500);
+            ManualResetEventSlim tomado = new ManualResetEventSlim();
+            Task ocupado = Task.Run(() =>
+            {
+                lock (servidor)
+                {
+                    tomado.Set();
+                    Thread.Sleep(2000);
+                }
+            });
+            tomado.Wait();
+            return ocupado;
         }
 
         [Fact]
@@ -141,6 +165,25 @@ namespace KNmPaupcBD.Tests
             string error;
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT * FROM Clientes" }, out salida, out error));
             Assert.Equal(2, ((object[])salida).Length);
+        }
+
+        [Fact]
+        public void ACallThatTimesOutIsReportedAndNotSentAgain()
+        {
+            LoginConFilas();
+            Task ocupado = ServidorOcupado();
+            int errores;
+            COMException ex = Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("Clientes", new object[] { new object[] { "3", "Eva" } }, 0, out errores, ref owner));
+            Assert.Equal("System.TimeoutExceptionEl tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+            ocupado.Wait();
+            Assert.Equal(3, Registros(DBNull.Value).Length);
+
+            ocupado = ServidorOcupado();
+            object salida;
+            string error;
+            ex = Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "SELECT * FROM Clientes" }, out salida, out error));
+            Assert.Equal("System.TimeoutException  El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+            ocupado.Wait();
         }
 
         [Fact]
