@@ -321,10 +321,9 @@ namespace KNmPaupcBD
                 g_data_in = p_data_in;
                     // p_data_in must be an object array. Any other type throws and is rethrown as
                     // a COMException.
-                    Object[] lvData_inApp = (Object[])p_data_in;
                     Object[] dataoutApp;
                     
-                    int resultado = com.ProgramLogin(lvData_inApp, out dataoutApp, out p_txtError);                    
+                    int resultado = com.ProgramLogin((Object[])p_data_in, out dataoutApp, out p_txtError);                    
                     p_data_out = dataoutApp;                    
                     return resultado;
             }
@@ -454,8 +453,7 @@ namespace KNmPaupcBD
 
                 // pArrPrograma must be an object array. Any other type throws and is reported
                 // through the general handler.
-                Object[] pArrProgramaApp = (Object[])pArrPrograma;                
-                com.BuscarPathProgramaArreglo(pArrProgramaApp, pStParams, pStTipUsua, pStCodUsua, out dataoutobj);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataoutobj);
                 pDataOUT = dataoutobj;            
             }
             catch (System.ServiceModel.FaultException ex)
@@ -480,9 +478,7 @@ namespace KNmPaupcBD
         {
             try
             {
-                Object[] pDataInApp = (Object[])pDataIN;                
-                int resultado = com.GenerarRMT(pDataInApp);                
-                return resultado;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -506,8 +502,7 @@ namespace KNmPaupcBD
         {
             try
             {
-                Object[] pDataInApp = (Object[])pDataIN;                
-                com.AsignaEmpresa(pDataInApp);                
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -531,10 +526,9 @@ namespace KNmPaupcBD
         {
             try
             {
-                object[] pDataInApp = (Object[])pDataIN;
                 object[] pDataOutApp;
 
-                int resultado = com.EjecutarSQL(pDataInApp, out  pDataOutApp, out pStError);                
+                int resultado = com.EjecutarSQL((Object[])pDataIN, out  pDataOutApp, out pStError);                
                 pDataOUT = pDataOutApp;
                     return resultado;
                 
@@ -545,10 +539,9 @@ namespace KNmPaupcBD
             }
             catch (System.ServiceModel.CommunicationException) {
                 InicializaServer();
-                object[] pDataInApp = (Object[])pDataIN;
                 object[] pDataOutApp;
 
-                int resultado = com.EjecutarSQL(pDataInApp, out  pDataOutApp, out pStError);
+                int resultado = com.EjecutarSQL((Object[])pDataIN, out  pDataOutApp, out pStError);
                 pDataOUT = pDataOutApp;
                 return resultado;
             }
