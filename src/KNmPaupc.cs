@@ -558,7 +558,7 @@ namespace KNmPaupcBD
         
 
         /// <summary>
-        /// Empty handler. Nothing in the code shown subscribes it to a channel event.
+        /// Empty handler. Nothing subscribes it to a channel event.
         /// </summary>
         void OnChannelFaulted(object sender, EventArgs e)
         {
